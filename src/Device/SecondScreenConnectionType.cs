@@ -1,0 +1,10 @@
+namespace Quavilor.SecondScreen.Device
+{
+    public enum SecondScreenConnectionType
+    {
+        Miracast,
+        Mcf,
+        LocalPc,
+        Wifi
+    }
+}
