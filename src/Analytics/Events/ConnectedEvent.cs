@@ -1,0 +1,10 @@
+namespace Quavilor.SecondScreen.Analytics.Events
+{
+    public class ConnectedEvent : AnalyticsEvent
+    {
+        public ConnectedEvent(ConnectedEventValue value)
+            : base(value)
+        {
+        }
+    }
+}

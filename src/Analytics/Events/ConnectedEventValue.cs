@@ -1,0 +1,8 @@
+namespace Quavilor.SecondScreen.Analytics.Events
+{
+    public enum ConnectedEventValue
+    {
+        Usb,
+        Miracast
+    }
+}

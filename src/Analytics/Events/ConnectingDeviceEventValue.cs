@@ -1,0 +1,7 @@
+namespace Quavilor.SecondScreen.Analytics.Events
+{
+    public enum ConnectingDeviceEventValue
+    {
+        Connect
+    }
+}

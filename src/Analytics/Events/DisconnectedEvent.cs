@@ -1,0 +1,10 @@
+namespace Quavilor.SecondScreen.Analytics.Events
+{
+    public class DisconnectedEvent : AnalyticsEvent
+    {
+        public DisconnectedEvent(DisconnectedEventValue value)
+            : base(value)
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Quavilor.SecondScreen.Analytics.Events
+{
+    public enum DisconnectedEventValue
+    {
+        ConnectionEstablished,
+        DisconnectClicked,
+        SleepTimeout
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace Quavilor.SecondScreen.Connection
+{
+    public class ConnectedEventArgs : EventArgs
+    {
+    }
+}

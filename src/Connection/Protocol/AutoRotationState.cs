@@ -1,0 +1,8 @@
+namespace Quavilor.SecondScreen.Connection.Protocol
+{
+    public enum AutoRotationState
+    {
+        On,
+        Off
+    }
+}

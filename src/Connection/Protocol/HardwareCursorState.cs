@@ -1,0 +1,8 @@
+namespace Quavilor.SecondScreen.Connection.Protocol
+{
+    public enum HardwareCursorState
+    {
+        Enable,
+        Disable
+    }
+}

@@ -1,0 +1,7 @@
+namespace Quavilor.SecondScreen.Connection.Protocol
+{
+    public enum WiFiConnectionState
+    {
+        Disconnect
+    }
+}

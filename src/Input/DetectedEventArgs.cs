@@ -1,0 +1,8 @@
+using System;
+
+namespace Quavilor.SecondScreen.Input
+{
+    public class DetectedEventArgs : EventArgs
+    {
+    }
+}

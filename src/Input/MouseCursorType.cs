@@ -1,0 +1,21 @@
+namespace Quavilor.SecondScreen.Input
+{
+    /// <summary>The PC cursor's shapes, named after the standard Windows cursors.</summary>
+    public enum MouseCursorType
+    {
+        Arrow,
+        IBeam,
+        Wait,
+        AppStarting,
+        Cross,
+        Hand,
+        Help,
+        No,
+        SizeAll,
+        SizeNS,
+        SizeWE,
+        SizeNWSE,
+        SizeNESW,
+        UpArrow
+    }
+}

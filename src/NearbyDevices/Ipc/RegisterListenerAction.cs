@@ -1,0 +1,8 @@
+namespace Quavilor.SecondScreen.NearbyDevices.Ipc
+{
+    public enum RegisterListenerAction
+    {
+        Register,
+        Deregister
+    }
+}

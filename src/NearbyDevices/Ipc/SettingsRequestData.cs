@@ -1,0 +1,7 @@
+namespace Quavilor.SecondScreen.NearbyDevices.Ipc
+{
+    public class SettingsRequestData : IpcRequestData
+    {
+        public SettingsRequestData(string data) : base(data) { }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Quavilor.SecondScreen.NearbyDevices
+{
+    public enum StatusCode
+    {
+        Success,
+        Fail
+    }
+}

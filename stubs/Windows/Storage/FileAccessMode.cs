@@ -1,0 +1,9 @@
+// Stand-in for Windows.Storage.FileAccessMode.
+namespace Windows.Storage
+{
+    public enum FileAccessMode
+    {
+        Read = 0,
+        ReadWrite = 1
+    }
+}
