@@ -38,6 +38,9 @@ namespace Quavilor.SecondScreen
         public static void Main()
         {
             new App().RunAsync().GetAwaiter().GetResult();
+
+            // The WCF host and socket threads would keep the process alive after the UI app left.
+            Environment.Exit(0);
         }
 
         async Task RunAsync()

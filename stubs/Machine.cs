@@ -26,7 +26,7 @@ namespace Stubs
             if (string.IsNullOrEmpty(FilePath))
             {
                 FilePath = Path.Combine(Path.GetTempPath(), "secondscreen-machine-" + System.Diagnostics.Process.GetCurrentProcess().Id + ".json");
-                File.Copy(Path.Combine(Path.GetDirectoryName(typeof(Machine).Assembly.Location), "machine.json"), FilePath, true);
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "machine.json"), FilePath, true);
             }
 
             FilePath = Path.GetFullPath(FilePath);

@@ -15,11 +15,14 @@ namespace Quavilor.SecondScreen.Audio
             get { return current.Value; }
         }
 
-        /// <summary>Runs on a worker thread, as the Core Audio COM calls need a multithreaded apartment.</summary>
+        /// <summary>
+        /// Completes at once, so the caller holds the device before a projection it starts next can
+        /// switch the default.
+        /// </summary>
         public Task<AudioDevice> GetDefaultAudioDevice()
         {
             Log.Write("(+)");
-            return Task.Run(() => new AudioDevice(PInvoke.GetDefaultAudioEndpoint()));
+            return Task.FromResult(new AudioDevice(PInvoke.GetDefaultAudioEndpoint()));
         }
 
         public void SetDefaultAudioDevice(AudioDevice device)

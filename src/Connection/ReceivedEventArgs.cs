@@ -9,7 +9,6 @@ namespace Quavilor.SecondScreen.Connection
             Packet = packet;
         }
 
-        /// <summary>One whole packet as the tablet sent it.</summary>
         public string Packet { get; }
     }
 }

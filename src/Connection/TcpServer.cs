@@ -15,8 +15,6 @@ namespace Quavilor.SecondScreen.Connection
     /// </summary>
     public class TcpServer
     {
-        static readonly Regex ContentLength = new Regex(@"^Content-Length:\s*(\d+)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
-
         readonly object writeLock = new object();
         StreamSocketListener listener;
         StreamSocket socket;
@@ -33,10 +31,7 @@ namespace Quavilor.SecondScreen.Connection
             return new TcpServer();
         }
 
-        /// <summary>
-        /// For a socket that is already connected: reading starts at once and Connected is not
-        /// raised.
-        /// </summary>
+        /// <summary>For a socket already connected: reading starts at once, without Connected.</summary>
         public static TcpServer Create(StreamSocket streamSocket)
         {
             Log.Write("(+)");
@@ -62,7 +57,7 @@ namespace Quavilor.SecondScreen.Connection
             await listener.BindServiceNameAsync(port);
         }
 
-        /// <summary>Frees the port. A connected tablet stays connected.</summary>
+        /// <summary>Frees the port; a connected tablet stays connected.</summary>
         public Task StopListenAsync()
         {
             Log.Write("(+)");
@@ -78,15 +73,13 @@ namespace Quavilor.SecondScreen.Connection
         }
 
         /// <summary>
-        /// Writes at once, in call order, so packets reach the tablet in the order they are sent.
-        /// Nothing is sent while no tablet is connected.
+        /// Writes at once, so packets reach the tablet in call order. Without a tablet nothing is sent.
         /// </summary>
         public Task SendPacketAsync(string packet)
         {
             Log.Write("(+) " + packet.Split('\r')[0]);
 
             byte[] bytes = Encoding.UTF8.GetBytes(packet);
-
             try
             {
                 lock (writeLock)
@@ -110,7 +103,6 @@ namespace Quavilor.SecondScreen.Connection
             socket?.Dispose();
         }
 
-        /// <summary>A second tablet is refused while one is connected.</summary>
         void Listener_ConnectionReceived(StreamSocketListener sender, StreamSocketListenerConnectionReceivedEventArgs args)
         {
             Log.Write("(+)");
@@ -118,17 +110,15 @@ namespace Quavilor.SecondScreen.Connection
             if (socket != null)
             {
                 Log.Write("A tablet is already connected.");
-
                 args.Socket.Dispose();
                 return;
             }
 
             Start(args.Socket);
-
             Connected?.Invoke(this, new ConnectedEventArgs());
         }
 
-        /// <summary>Reads packets until the connection ends, then raises Disconnected once.</summary>
+        /// <summary>Reads packets until the connection ends, then raises Disconnected.</summary>
         async void Start(StreamSocket streamSocket)
         {
             Log.Write("(+)");
@@ -136,18 +126,16 @@ namespace Quavilor.SecondScreen.Connection
             socket = streamSocket;
             output = socket.OutputStream.AsStreamForWrite();
             Stream input = socket.InputStream.AsStreamForRead();
-            var received = new List<byte>();
+            var data = new List<byte>();
             var buffer = new byte[4096];
-
             try
             {
                 int count;
                 while ((count = await input.ReadAsync(buffer, 0, buffer.Length)) > 0)
                 {
-                    received.AddRange(new ArraySegment<byte>(buffer, 0, count));
-
+                    data.AddRange(new ArraySegment<byte>(buffer, 0, count));
                     string packet;
-                    while ((packet = TakePacket(received)) != null)
+                    while ((packet = TakePacket(data)) != null)
                     {
                         Received?.Invoke(this, new ReceivedEventArgs(packet));
                     }
@@ -165,35 +153,30 @@ namespace Quavilor.SecondScreen.Connection
 
             streamSocket.Dispose();
             socket = null;
-
             Disconnected?.Invoke(this, new DisconnectedEventArgs());
         }
 
         /// <summary>
-        /// Takes the first whole packet off the data: its headers end at the first empty line
-        /// (CRLF or LF) and Content-Length bytes of body follow. Null until all of it has arrived.
+        /// Takes the first whole packet off the data: headers up to the first empty line (CRLF or
+        /// LF), then Content-Length bytes of body. Null until all of it has arrived.
         /// </summary>
         internal static string TakePacket(List<byte> data)
         {
             for (int i = 1; i < data.Count; i++)
             {
-                bool emptyLine = data[i] == '\n' && (data[i - 1] == '\n' || (i > 1 && data[i - 1] == '\r' && data[i - 2] == '\n'));
-                if (emptyLine == false)
+                if (data[i] == '\n' && (data[i - 1] == '\n' || (i > 1 && data[i - 1] == '\r' && data[i - 2] == '\n')))
                 {
-                    continue;
-                }
+                    Match match = Regex.Match(Encoding.UTF8.GetString(data.GetRange(0, i).ToArray()), @"^Content-Length:\s*(\d+)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+                    int length = i + 1 + (match.Success ? int.Parse(match.Groups[1].Value) : 0);
+                    if (data.Count < length)
+                    {
+                        return null;
+                    }
 
-                int headerLength = i + 1;
-                Match match = ContentLength.Match(Encoding.UTF8.GetString(data.GetRange(0, headerLength).ToArray()));
-                int length = headerLength + (match.Success ? int.Parse(match.Groups[1].Value) : 0);
-                if (data.Count < length)
-                {
-                    return null;
+                    string packet = Encoding.UTF8.GetString(data.GetRange(0, length).ToArray());
+                    data.RemoveRange(0, length);
+                    return packet;
                 }
-
-                string packet = Encoding.UTF8.GetString(data.GetRange(0, length).ToArray());
-                data.RemoveRange(0, length);
-                return packet;
             }
 
             return null;

@@ -26,7 +26,7 @@ namespace Quavilor.SecondScreen.Diagnostics
 
         /// <summary>
         /// Keeps the first and last two characters of ids and names in logs and masks the rest,
-        /// e.g. "Galaxy Tab" gives "Ga******ab". Strings of four characters or fewer are masked
+        /// e.g. "Tablet S1" gives "Ta*****S1". Strings of four characters or fewer are masked
         /// whole.
         /// </summary>
         public static string MaskString(string value)

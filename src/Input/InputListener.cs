@@ -23,20 +23,16 @@ namespace Quavilor.SecondScreen.Input
             Stop();
 
             lastInputTime = GetLastInputTime();
-            timer = ThreadPoolTimer.CreatePeriodicTimer(
-                (handler) =>
+            timer = ThreadPoolTimer.CreatePeriodicTimer(handler =>
+            {
+                uint inputTime = GetLastInputTime();
+                if (inputTime != lastInputTime)
                 {
-                    uint inputTime = GetLastInputTime();
-                    if (inputTime != lastInputTime)
-                    {
-                        lastInputTime = inputTime;
-
-                        Log.Write("Input detected.");
-
-                        Detected?.Invoke(this, new DetectedEventArgs());
-                    }
-                },
-                TimeSpan.FromSeconds(1));
+                    lastInputTime = inputTime;
+                    Log.Write("Input detected.");
+                    Detected?.Invoke(this, new DetectedEventArgs());
+                }
+            }, TimeSpan.FromSeconds(1));
         }
 
         public void Stop()

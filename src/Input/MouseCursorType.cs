@@ -9,13 +9,9 @@ namespace Quavilor.SecondScreen.Input
         AppStarting,
         Cross,
         Hand,
-        Help,
         No,
         SizeAll,
         SizeNS,
-        SizeWE,
-        SizeNWSE,
-        SizeNESW,
-        UpArrow
+        SizeWE
     }
 }

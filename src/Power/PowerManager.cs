@@ -5,9 +5,6 @@ using Quavilor.SecondScreen.Diagnostics;
 
 namespace Quavilor.SecondScreen.Power
 {
-    /// <summary>
-    /// The active power plan's screen-off and sleep times, and keeping the screen on.
-    /// </summary>
     public static class PowerManager
     {
         /// <summary>The plan's times in minutes; 0 means never.</summary>
@@ -19,7 +16,6 @@ namespace Quavilor.SecondScreen.Power
 
         static ThreadPoolTimer timer;
 
-        /// <summary>Raised when the plan's times change, while started.</summary>
         public static event EventHandler<POWER_CURRENT_TIME> PowerTimeChanged;
 
         public static void PreventScreenOff()
@@ -51,20 +47,16 @@ namespace Quavilor.SecondScreen.Power
             Stop();
 
             POWER_CURRENT_TIME last = ReadPowerTime();
-            timer = ThreadPoolTimer.CreatePeriodicTimer(
-                (handler) =>
+            timer = ThreadPoolTimer.CreatePeriodicTimer(handler =>
+            {
+                POWER_CURRENT_TIME time = ReadPowerTime();
+                if (time.screen != last.screen || time.idle != last.idle)
                 {
-                    POWER_CURRENT_TIME time = ReadPowerTime();
-                    if (time.screen != last.screen || time.idle != last.idle)
-                    {
-                        last = time;
-
-                        Log.Write("screen = " + time.screen + ", idle = " + time.idle);
-
-                        PowerTimeChanged?.Invoke(null, time);
-                    }
-                },
-                TimeSpan.FromSeconds(2));
+                    last = time;
+                    Log.Write("screen = " + time.screen + ", idle = " + time.idle);
+                    PowerTimeChanged?.Invoke(null, time);
+                }
+            }, TimeSpan.FromSeconds(2));
         }
 
         public static void Stop()

@@ -5,14 +5,12 @@ using Quavilor.SecondScreen.Diagnostics;
 
 namespace Quavilor.SecondScreen.Power
 {
-    /// <summary>The Windows screen saver's settings, starting it, and turning the screen off.</summary>
     public static class ScreenManager
     {
         const int MonitorOff = 2;
 
         static ThreadPoolTimer timer;
 
-        /// <summary>Raised when the timeout, active or secure setting changes, while watched.</summary>
         public static event EventHandler ScreenSaverSettingsChanged;
 
         /// <summary>The settings are read every 2 seconds and compared with the last read.</summary>
@@ -23,20 +21,16 @@ namespace Quavilor.SecondScreen.Power
             StopScreenSaverSettingsWatcher();
 
             string last = ReadSettings();
-            timer = ThreadPoolTimer.CreatePeriodicTimer(
-                (handler) =>
+            timer = ThreadPoolTimer.CreatePeriodicTimer(handler =>
+            {
+                string settings = ReadSettings();
+                if (settings != last)
                 {
-                    string settings = ReadSettings();
-                    if (settings != last)
-                    {
-                        last = settings;
-
-                        Log.Write("Screen saver settings changed: " + settings);
-
-                        ScreenSaverSettingsChanged?.Invoke(null, EventArgs.Empty);
-                    }
-                },
-                TimeSpan.FromSeconds(2));
+                    last = settings;
+                    Log.Write("Screen saver settings changed: " + settings);
+                    ScreenSaverSettingsChanged?.Invoke(null, EventArgs.Empty);
+                }
+            }, TimeSpan.FromSeconds(2));
         }
 
         public static void StopScreenSaverSettingsWatcher()
@@ -85,7 +79,7 @@ namespace Quavilor.SecondScreen.Power
 
         static string ReadSettings()
         {
-            return GetParameter(PInvoke.SPI_GETSCREENSAVETIMEOUT) + "s, active " + GetParameter(PInvoke.SPI_GETSCREENSAVEACTIVE) + ", secure " + GetParameter(PInvoke.SPI_GETSCREENSAVESECURE);
+            return string.Join(", ", GetParameter(PInvoke.SPI_GETSCREENSAVETIMEOUT), GetParameter(PInvoke.SPI_GETSCREENSAVEACTIVE), GetParameter(PInvoke.SPI_GETSCREENSAVESECURE));
         }
 
         static int GetParameter(uint action)

@@ -1331,6 +1331,7 @@ namespace Quavilor.SecondScreen.Projection
 
                 if (IsSecondScreen)
                 {
+                    ChangeDisplayResolution(ConnectedMiracastDeviceId);
                     StartSecondScreenService();
                 }
                 else

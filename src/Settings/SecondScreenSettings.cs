@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using Windows.Storage;
 
 namespace Quavilor.SecondScreen.Settings

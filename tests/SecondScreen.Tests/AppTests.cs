@@ -1,4 +1,5 @@
 using Newtonsoft.Json.Linq;
+using System;
 using System.Diagnostics;
 using System.IO;
 using Xunit;
@@ -14,7 +15,7 @@ namespace Quavilor.SecondScreen.Tests
         [Fact]
         public void AnswersRequestsReportsBadLinesAndExitsWhenInputCloses()
         {
-            var start = new ProcessStartInfo("mono", Path.Combine(Path.GetDirectoryName(typeof(App).Assembly.Location), "SecondScreen.exe"))
+            var start = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SecondScreen.exe"))
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,

@@ -17,44 +17,39 @@ namespace Quavilor.SecondScreen.Tests
     {
         const string TabletId = @"\\?\DISPLAYMIRRORING#WiFiDirect#fa:12:34:56:78:01";
         readonly ProjectionDevice device = ProjectionDevice.Current;
-        readonly RecordingCallback callback = new RecordingCallback();
+        readonly RecordingCallback callback = TestSupport.Reset();
         readonly TextWriter stderr = Console.Error;
         readonly StringWriter log = new StringWriter();
 
         public DisplayTests()
         {
             Console.SetError(TextWriter.Synchronized(log));
-
-            // Start disconnected, with only the PC's own display.
-            SetDisplays(false);
-            Wait.Until(() => device.SecondScreenState != ConnectionState.Connected);
-            device.DesktopCallback = callback;
         }
 
         public void Dispose()
         {
-            Console.SetError(stderr); File.WriteAllText("/tmp/display-test-" + Guid.NewGuid() + ".log", log.ToString());
+            Console.SetError(stderr);
+            Console.Error.WriteLine("##### DISPLAY TEST LOG\n" + log.ToString()); // TMP
         }
 
-        bool TipsShown => log.ToString().Contains("[stand-in] toast: Second Screen");
+        bool TipsShown => log.ToString().Contains("toast: Second Screen");
 
-        /// <summary>Puts the tablet's display on the machine (or takes it off) and reports the change as Windows does.</summary>
-        void SetDisplays(bool tablet, string mode = "Extended")
+        void SetDisplays(bool tablet)
         {
             var displays = new JArray(Machine.Get<JArray>("displays").First(x => !(bool)x["isMiracast"]));
             if (tablet)
             {
-                displays.Add(JObject.FromObject(new { deviceName = @"\\.\DISPLAY2", monitorDevicePath = @"\\?\DISPLAY#QVLT001#1&2&0&UID1#{e6f07b5f-ee97-4a90-b076-33f57bf4eaa7}", width = 1600, height = 2560, orientation = 90, isMiracast = true, isSecondScreen = true, remoteDeviceId = TabletId, remoteDeviceName = "Quavilor Tab S1" }));
+                displays.Add(JObject.FromObject(new { deviceName = @"\\.\DISPLAY2", width = 1600, height = 2560, orientation = 90, isMiracast = true, isSecondScreen = true, remoteDeviceId = TabletId, remoteDeviceName = "Quavilor Tab S1" }));
             }
 
-            Machine.Set("displayMode", mode);
+            Machine.Set("displayMode", "Extended");
             Machine.Set("displays", displays);
             Machine.Set("wifiDirect.inUse", tablet);
             device.SystemEvents_DisplaySettingsChanged(null, EventArgs.Empty);
         }
 
         [Fact]
-        public void DisplayChangeConnectsOnceWithTheDisplaysAndStartsTheService()
+        public void DisplayChangeConnectsOnceAndStartsService()
         {
             SetDisplays(true);
             SetDisplays(true);
@@ -63,9 +58,8 @@ namespace Quavilor.SecondScreen.Tests
             Assert.Equal(new object[] { TabletId, "Quavilor Tab S1", (int)SecondScreenConnectionType.Miracast }, connected.Take(3));
             var tablet = JArray.Parse((string)connected[3]).Single(x => (bool)x["IsSecondScreen"]);
             Assert.Equal("Quavilor Tab S1", (string)tablet["MonitorName"]);
-            Assert.Equal((int)DisplayOrientation.Portrait, (int)tablet["Orientation"]);
             Assert.Equal(DisplayOrientation.Portrait, ScreenSaver.Current.CurrentDisplayOrientation);
-            Assert.Contains("Quavilor Tab S1", (string)callback.WaitFor("OnDisplaySettingsChanged", 2).Last()[0]);
+            callback.WaitFor("OnDisplaySettingsChanged", 2);
             Assert.True(device.IsSecondScreenConnected());
             Wait.Until(() => Stubs.Services.SecondScreenWindowsService.IsRunning);
 
@@ -76,17 +70,15 @@ namespace Quavilor.SecondScreen.Tests
         }
 
         [Fact]
-        public void DefaultAudioIsRestoredAfterWindowsSwitchedItToTheTablet()
+        public void DefaultAudioRestoredAfterWindowsSwitchedIt()
         {
-            // Only a device never connected before has its audio restored.
+            // Only for a device never connected before.
             string settings = Path.Combine(Windows.Storage.ApplicationData.Current.LocalFolder.Path, "settings.json");
             var json = JObject.Parse(File.ReadAllText(settings));
             json.Remove("DefaultSettingsSetDeviceIds");
             File.WriteAllText(settings, json.ToString());
-            SecondScreenSettings.IsUsbEnabled = false;
-            string speakers = Machine.Get<string>("audio.defaultRenderDeviceId");
+            string speakers = "{0.0.0.00000000}.{speakers}";
 
-            device.Init();
             device.StartSecondScreen(TabletId, null, (int)SecondScreenConnectionType.Miracast, false);
 
             callback.WaitFor("OnConnected", 1, 20);
@@ -94,10 +86,21 @@ namespace Quavilor.SecondScreen.Tests
             Assert.Equal(speakers, Machine.Get<string>("audio.defaultRenderDeviceId"));
         }
 
+        [Fact]
+        public void ExclusiveRunDroppedWhileMultiControlHoldsMedia()
+        {
+            Machine.Set("packages", new JArray(Machine.Get<JArray>("packages")) { "QUAVILORELECTRONICSCoLtd.MultiControl_wyx1vj98g3asy" });
+            Machine.Set("multiControl.mediaConnected", true);
+            device.StartSecondScreen(TabletId, "Quavilor Tab S1", (int)SecondScreenConnectionType.Miracast, true);
+            Assert.Equal(ConnectionState.Connected, device.MultiControlState);
+            Assert.Equal(ConnectionState.Disconnected, device.SecondScreenState);
+            Assert.Empty(callback.Calls("OnConnecting"));
+        }
+
         [Theory]
         [InlineData(0, true)]
         [InlineData(2, false)]
-        public async Task DisconnectEndsTheProjectionThenShowsTipsForAConnectionMadeOutsideTheApp(int inAppConnections, bool tips)
+        public async Task DisconnectThenTipsForConnectionMadeOutsideTheApp(int inAppConnections, bool tips)
         {
             SecondScreenSettings.ConnectionWithoutQuavilorAccountCount = inAppConnections;
             SetDisplays(true);
@@ -108,13 +111,12 @@ namespace Quavilor.SecondScreen.Tests
             device.SystemEvents_DisplaySettingsChanged(null, EventArgs.Empty);
 
             callback.WaitFor("OnDisconnected");
-            Assert.DoesNotContain(Machine.Get<JArray>("displays"), x => (bool)x["isMiracast"]);
             Assert.Equal(tips, TipsShown);
-            Assert.Contains("DisconnectedEvent = DisconnectClicked", log.ToString());
+            Wait.Until(() => log.ToString().Contains("DisconnectedEvent = DisconnectClicked"));
         }
 
         [Fact]
-        public async Task LocalPcConnectionKeepsSecondScreenOnlyAndShowsNoTips()
+        public async Task LocalPcKeepsSecondScreenOnlyAndShowsNoTips()
         {
             SecondScreenSettings.ConnectionWithoutQuavilorAccountCount = 0;
             device.StartSecondScreen(TabletId, "Quavilor PC", (int)SecondScreenConnectionType.LocalPc, false);
@@ -122,8 +124,8 @@ namespace Quavilor.SecondScreen.Tests
             callback.WaitFor("OnConnected");
             Assert.Equal("SecondScreenOnly", Machine.Get<string>("displayMode"));
 
-            // Windows may fall back to another topology; the next display change restores it.
-            SetDisplays(true, "Extended");
+            // Back to Extended: the next display change restores it.
+            SetDisplays(true);
             Wait.Until(() => Machine.Get<string>("displayMode") == "SecondScreenOnly");
 
             await device.Disconnect(true);

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Quavilor.SecondScreen.Tests
@@ -16,12 +17,11 @@ namespace Quavilor.SecondScreen.Tests
         const string PhoneId = "0000feed";
         const string PhoneP2PId = "fa:12:34:56:78:99";
 
-        readonly RecordingCallback callback = new RecordingCallback();
+        readonly RecordingCallback callback = TestSupport.Reset();
         readonly List<IMessage> sent = new List<IMessage>();
 
         public McfTests()
         {
-            ProjectionDevice.Current.DesktopCallback = callback;
             McfManager.Current.MessageSent += Current_MessageSent;
         }
 
@@ -51,19 +51,18 @@ namespace Quavilor.SecondScreen.Tests
             Machine.Set("mcfPhones", new[] { new { mcfId = PhoneId, p2pId = PhoneP2PId, name = "Test phone", packageVersion = version, reason } });
         }
 
+        /// <summary>Starts a connection as the UI does.</summary>
+        void Start(string id, string name, int connectionType)
+        {
+            ProjectionDevice.Current.StartSecondScreen(id, name, connectionType, false);
+        }
+
         /// <summary>Connects with the Mcf type; returns once the phone's start reply was handled.</summary>
         void ConnectMcf(string reason, long version = 1)
         {
             SetPhone(reason, version);
-            ProjectionDevice.Current.StartSecondScreen(PhoneId, "Test phone", 1, false);
+            Start(PhoneId, "Test phone", 1);
             Wait.Until(() => ProjectionDevice.Current.SelectedP2PDeviceId == PhoneP2PId || callback.Calls("OnProjectionFailed").Any());
-            Thread.Sleep(300);
-        }
-
-        /// <summary>Ends a still running attempt so its timer cannot fire in a later test.</summary>
-        void EndAttempt()
-        {
-            ProjectionDevice.Current.CancelLocalPcConnection();
             Thread.Sleep(300);
         }
 
@@ -84,23 +83,32 @@ namespace Quavilor.SecondScreen.Tests
         }
 
         [Fact]
+        public async Task McfConnect_ProjectsThePhonesSink()
+        {
+            const string sinkMac = "fa:12:34:56:78:01";
+            Machine.Set("miracastSinks", new[] { new { id = @"\\?\DISPLAYMIRRORING#WiFiDirect#" + sinkMac, name = "Sink", pairing = "Paired", usbSupported = false, secondScreen = true, width = 2560, height = 1600 } });
+            Machine.Set("mcfPhones", new[] { new { mcfId = "7738e8e0", p2pId = sinkMac, name = "Phone", packageVersion = 2, reason = "Success" } });
+
+            Start("7738e8e0", "Phone", 1);
+
+            var connected = callback.WaitFor("OnConnected", 1, 20);
+            Assert.Equal(new object[] { "7738e8e0", 1 }, new[] { connected[0][0], connected[0][2] });
+            Assert.IsType<CheckPackageRequest>(sent[0]);
+            Assert.Single(Intents("start"));
+            await ProjectionDevice.Current.Disconnect(true);
+            callback.WaitFor("OnDisconnected");
+        }
+
+        [Fact]
         public void WifiConnect_SignedIn_FindsPhoneByMcfIdAndChecksPackage()
         {
             SetPhone("Success", 1);
             ProjectionDevice.Current.SignedInStatus = true;
-            try
+            Start(PhoneId, "Test phone", 3);
+            Wait.Until(() => ProjectionDevice.Current.SelectedP2PDeviceId == PhoneP2PId);
+            lock (sent)
             {
-                ProjectionDevice.Current.StartSecondScreen(PhoneId, "Test phone", 3, false);
-                Wait.Until(() => ProjectionDevice.Current.SelectedP2PDeviceId == PhoneP2PId);
-                lock (sent)
-                {
-                    Assert.IsType<CheckPackageRequest>(sent[0]);
-                }
-            }
-            finally
-            {
-                ProjectionDevice.Current.SignedInStatus = false;
-                EndAttempt();
+                Assert.IsType<CheckPackageRequest>(sent[0]);
             }
         }
 
@@ -111,19 +119,10 @@ namespace Quavilor.SecondScreen.Tests
         [InlineData("SecondScreenInUse", true)]
         public void StartReply_IgnoredReason_KeepsAttempt(string reason, bool isTcpConnected)
         {
-            var tcp = typeof(ScreenSaver).GetProperty("IsTcpConnected");
-            tcp.SetValue(ScreenSaver.Current, isTcpConnected);
-            try
-            {
-                ConnectMcf(reason);
-                Assert.Empty(callback.Calls("OnProjectionFailed"));
-                Assert.Equal(PhoneP2PId, ProjectionDevice.Current.SelectedP2PDeviceId);
-            }
-            finally
-            {
-                tcp.SetValue(ScreenSaver.Current, false);
-                EndAttempt();
-            }
+            typeof(ScreenSaver).GetProperty("IsTcpConnected").SetValue(ScreenSaver.Current, isTcpConnected);
+            ConnectMcf(reason);
+            Assert.Empty(callback.Calls("OnProjectionFailed"));
+            Assert.Equal(PhoneP2PId, ProjectionDevice.Current.SelectedP2PDeviceId);
         }
 
         [Theory]

@@ -12,15 +12,14 @@ using Xunit;
 
 namespace Quavilor.SecondScreen.Tests
 {
-    // The shipped phones: the first answers Success, the second SecondScreenInUse. Notifications
-    // are read from the Launcher stand-in's log.
+    // Shipped phones: A answers Success, B SecondScreenInUse. Notifications come from the log.
     public class NearbyDevicesTests : IDisposable
     {
         static readonly JObject Shipped = JObject.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "machine.json")));
         static readonly string PhoneA = (string)Shipped["mcfPhones"][0]["mcfId"];
         static readonly string PhoneB = (string)Shipped["mcfPhones"][1]["mcfId"];
 
-        readonly RecordingCallback callback = new RecordingCallback();
+        readonly RecordingCallback callback = TestSupport.Reset();
         readonly StringWriter log = new StringWriter();
         readonly TextWriter logWriter;
         readonly TextWriter originalError = Console.Error;
@@ -31,28 +30,13 @@ namespace Quavilor.SecondScreen.Tests
         {
             logWriter = TextWriter.Synchronized(log);
             Console.SetError(logWriter);
-            foreach (var part in new[] { "packages", "mcfPhones", "mcfService", "miracastSinks" })
-            {
-                Machine.Set(part, Shipped[part]);
-            }
-
-            ProjectionDevice.Current.Init();
-            SetHotspot(false);
             ProjectionDevice.Current.SignedInStatus = true;
-            // Discovery stopped: each test's first request finds every phone anew.
-            Service.Process(1, "{\"action\":\"Deregister\"}");
             Service.DesktopCallback = callback;
         }
 
         public void Dispose()
         {
             Console.SetError(originalError);
-        }
-
-        static void SetHotspot(bool on)
-        {
-            Machine.Set("mobileHotspot.on", on);
-            Wait.Until(() => ProjectionDevice.Current.IsMobileHotspotOn == on);
         }
 
         JObject Send(int ipcType, string deviceId = null, string action = null)
@@ -75,10 +59,7 @@ namespace Quavilor.SecondScreen.Tests
             return text.Split('\n').Any(x => x.Contains("launched URI: quavilor-nearbydevices://md/notify?") && parts.All(x.Contains));
         }
 
-        bool Notified(string deviceId, params string[] parts)
-        {
-            return Launched(parts.Concat(new[] { "ipc_type=4", "Id\":\"" + deviceId }).ToArray());
-        }
+        bool Notified(string deviceId, params string[] parts) => Launched(parts.Concat(new[] { "ipc_type=4", "Id\":\"" + deviceId }).ToArray());
 
         static string State(string state) => "\"connectionState\":\"" + state + "\"";
 
@@ -173,7 +154,8 @@ namespace Quavilor.SecondScreen.Tests
         [Fact]
         public void ConnectFailsWhileTheHotspotIsOn()
         {
-            SetHotspot(true);
+            Machine.Set("mobileHotspot.on", true);
+            Wait.Until(() => ProjectionDevice.Current.IsMobileHotspotOn);
             Assert.Equal("Fail FailMobileHotspotOn", Status(Send(6, PhoneA)));
             Wait.Until(() => Notified(PhoneA, "FailMobileHotspotOn"));
         }

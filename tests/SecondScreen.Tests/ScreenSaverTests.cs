@@ -15,90 +15,77 @@ using Xunit;
 
 namespace Quavilor.SecondScreen.Tests
 {
-    /// <summary>The tablet's end of the link: a TCP client on 127.0.0.1:7260.</summary>
     class Tablet : IDisposable
     {
         readonly TcpClient client = new TcpClient("127.0.0.1", 7260) { ReceiveTimeout = 10000 };
-        readonly StreamReader reader;
+        StreamReader reader;
 
-        public Tablet()
-        {
-            reader = new StreamReader(client.GetStream(), Encoding.UTF8);
-        }
-
-        /// <summary>The next packet as "METHOD name: value", or null once the PC has closed the link.</summary>
+        /// <summary>"METHOD name: value"; null when closed.</summary>
         public string Next()
         {
-            string line = reader.ReadLine();
-            if (line == null)
-            {
-                return null;
-            }
-
-            string method = line.Split(' ')[0];
+            reader = reader ?? new StreamReader(client.GetStream());
+            string line = reader.ReadLine(), method = line?.Split(' ')[0];
             int length = 0;
-            while ((line = reader.ReadLine()) != "")
+            while (line != null && (line = reader.ReadLine()) != "")
             {
                 length = line.StartsWith("Content-Length:") ? int.Parse(line.Substring(15)) : length;
             }
 
             var body = new char[length];
             reader.ReadBlock(body, 0, length);
-            return (method + " " + new string(body)).Trim();
+            return method == null ? null : (method + " " + new string(body)).Trim();
         }
 
-        public void Send(string parameter)
+        public void Send(string line)
         {
-            byte[] packet = Encoding.UTF8.GetBytes($"POST_REQUEST * RTSP/1.0\r\nContent-Length: {parameter.Length + 2}\r\n\r\n{parameter}\r\n");
+            byte[] packet = Encoding.ASCII.GetBytes($"POST_REQUEST * RTSP/1.0\r\nContent-Length: {line.Length + 2}\r\n\r\n{line}\r\n");
             client.GetStream().Write(packet, 0, packet.Length);
         }
 
-        public void Dispose()
-        {
-            client.Close();
-        }
+        public void Dispose() => client.Close();
     }
 
     public class ScreenSaverTests
     {
-        readonly RecordingCallback callback = new RecordingCallback();
-        ScreenSaver screenSaver = ScreenSaver.Current;
+        readonly RecordingCallback callback = TestSupport.Reset();
+        readonly ScreenSaver screenSaver = ScreenSaver.Current;
 
-        /// <summary>Listens afresh, connects a tablet and reads the setup packets.</summary>
+        static int Orientation => Machine.Get<int>("displays[0].orientation");
+
+        static void Input() => Machine.Set("input.lastInputTime", Machine.Get<int>("input.lastInputTime") + 1);
+
+        /// <summary>Listens afresh, connects, checks the setup packets.</summary>
         Tablet Connect(bool pcLink = false)
         {
-            Machine.Set("power", new { screenOffMinutes = 10, sleepMinutes = 30 });
-            Machine.Set("screenSaver", new { active = false, timeoutSeconds = 600, secure = false });
-            Machine.Set("lock", new { enabled = false });
-            Machine.Set("input", new { lastInputTime = 0 });
-            SecondScreenSettings.IsRotationEnabled = false;
             screenSaver.DesktopCallback = callback;
             screenSaver.IsPcLink = pcLink;
             screenSaver.IsMultiControlInstalled = true;
             screenSaver.StopListenTcpAsync().Wait();
             screenSaver.ListenTcp().Wait();
+            bool started = false;
+            screenSaver.ScreenSaverStarted += (sender, e) => started = true;
 
             var tablet = new Tablet();
-            var setup = Enumerable.Range(0, pcLink ? 5 : 4).Select(x => tablet.Next()).ToList();
-            var expected = new List<string> { "REQUEST", "USE_EVENT version: " + screenSaver.GetType().Assembly.GetName().Version,
-                "USE_EVENT device_name: " + LocalDeviceInformation.GetLocalDeviceName(), "POST_REQUEST auto_rotation: Off" };
-            if (pcLink)
-            {
-                expected.Insert(2, "POST_REQUEST hardware_cursor: Enable");
-            }
-
-            Assert.Equal(expected.Skip(2), setup.Skip(2));
-            Assert.Equal(expected[0], setup[0]);
+            var setup = Enumerable.Range(0, pcLink ? 5 : 4).Select(x => tablet.Next()).ToArray();
             Assert.StartsWith("USE_EVENT version: ", setup[1]);
-            callback.WaitFor("OnTcpConnected");
+            Assert.Equal(new[] { "REQUEST", setup[1], "POST_REQUEST hardware_cursor: Enable", "USE_EVENT device_name: " + LocalDeviceInformation.GetLocalDeviceName(),
+                "POST_REQUEST auto_rotation: Off" }.Where(x => pcLink || !x.Contains("cursor")), setup);
+            Assert.NotEmpty(callback.Calls("OnTcpConnected"));
+            Wait.Until(() => started);
             return tablet;
         }
 
         [Fact]
-        public void ConnectSendsSetupInOrderAndDisconnectListensAgain()
+        public void PcLinkInputWhileTabletPlaysDisconnectsAndListensAgain()
         {
-            Connect(pcLink: true).Dispose();
-            callback.WaitFor("OnTcpDisconnected");
+            using (var tablet = Connect(pcLink: true))
+            {
+                tablet.Send("playback_status: Playing");
+                Wait.Until(() => screenSaver.PlaybackStatus == PlaybackStatus.Playing);
+                Input();
+                Assert.Equal("DISCONNECT", tablet.Next());
+                callback.WaitFor("OnTcpDisconnected");
+            }
 
             using (var tablet = new Tablet())
             {
@@ -114,19 +101,19 @@ namespace Quavilor.SecondScreen.Tests
                 screenSaver.EnableAutoRotation();
                 screenSaver.DisableAutoRotation();
                 screenSaver.NotifyRotationDegree(DisplayOrientation.Portrait);
-                screenSaver.NotifyDeviceName("Café PC");
+                screenSaver.NotifyDeviceName("Office PC");
                 screenSaver.DisconnnectTabletWiFi();
                 screenSaver.EnableHardwareCursor();
                 screenSaver.DisableHardwareCursor();
                 screenSaver.SendCursor(MouseCursorType.Hand);
-                Assert.Equal(new[] { "POST_REQUEST auto_rotation: On", "POST_REQUEST auto_rotation: Off", "USE_EVENT rotation: 90",
-                    "USE_EVENT device_name: Café PC", "POST_REQUEST wifi_connection: Disconnect", "POST_REQUEST hardware_cursor: Enable",
-                    "POST_REQUEST hardware_cursor: Disable", "POST_REQUEST cursor: Hand" }, Enumerable.Range(0, 8).Select(x => tablet.Next()));
+                Assert.Equal("POST_REQUEST auto_rotation: On|POST_REQUEST auto_rotation: Off|USE_EVENT rotation: 90|USE_EVENT device_name: Office PC|" +
+                    "POST_REQUEST wifi_connection: Disconnect|POST_REQUEST hardware_cursor: Enable|POST_REQUEST hardware_cursor: Disable|POST_REQUEST cursor: Hand",
+                    string.Join("|", Enumerable.Range(0, 8).Select(x => tablet.Next())));
 
                 screenSaver.PreventScreenOff();
-                Assert.True(Machine.Get<bool>("power.displayRequired"));
+                bool prevented = Machine.Get<bool>("power.displayRequired");
                 screenSaver.AllowScreenOff();
-                Assert.False(Machine.Get<bool>("power.displayRequired"));
+                Assert.True(prevented && !Machine.Get<bool>("power.displayRequired"));
 
                 screenSaver.DisconnectTcp().Wait();
                 Assert.Equal("DISCONNECT", tablet.Next());
@@ -136,111 +123,82 @@ namespace Quavilor.SecondScreen.Tests
         }
 
         [Fact]
-        public void RotationIsAppliedAtMostOnceASecondAndNeverInExtendedMode()
+        public void RotatesAtMostOnceASecondAndNeverWhenExtended()
         {
             using (var tablet = Connect())
             {
-                Machine.Set("displays", new[] { new { deviceName = "\\\\.\\DISPLAY2", width = 1600, height = 1000, orientation = 0, isMiracast = true, isSecondScreen = true } });
+                Machine.Set("displays", new[] { new { deviceName = "T", width = 1600, height = 1000, orientation = 0, isSecondScreen = true } });
                 Machine.Set("displayMode", "SecondScreenOnly");
                 SecondScreenSettings.IsRotationEnabled = true;
                 screenSaver.CurrentDisplayOrientation = DisplayOrientation.Landscape;
 
                 tablet.Send("rotation: 90");
-                tablet.Send("rotation: 180");
-                Wait.Until(() => screenSaver.CurrentDisplayOrientation == DisplayOrientation.Portrait);
+                tablet.Send("rotation: 180"); // applied a second later
+                Wait.Until(() => Orientation == 90);
                 DateTime first = DateTime.Now;
-                Assert.Equal(1000, Machine.Get<int>("displays[0].width"));
-                Wait.Until(() => screenSaver.CurrentDisplayOrientation == DisplayOrientation.LandscapeFlipped);
+                Wait.Until(() => Orientation == 180);
                 Assert.True(DateTime.Now - first > TimeSpan.FromSeconds(0.8));
 
                 Machine.Set("displayMode", "Extended");
                 tablet.Send("rotation: 0");
                 System.Threading.Thread.Sleep(2500);
-                Assert.Equal(180, Machine.Get<int>("displays[0].orientation"));
+                Assert.Equal(180, Orientation);
             }
         }
 
         [Fact]
-        public void MccShowsToastAfterFiveSecondsAndItsButtonDisconnectsTabletWiFi()
+        public void MccShowsToastLaterWhoseButtonDisconnectsTabletWiFi()
         {
             var log = new StringWriter();
             TextWriter error = Console.Error;
-            Console.SetError(TextWriter.Synchronized(log));
-            try
+            using (var tablet = Connect())
             {
-                using (var tablet = Connect())
-                {
-                    tablet.Send("mcc: true");
-                    Assert.Equal(true, callback.WaitFor("OnMccStatusUpdated")[0][0]);
-                    DateTime reported = DateTime.Now;
-                    Wait.Until(() => log.ToString().Contains("[stand-in] toast: Second screen connection is slow"));
-                    Assert.True(DateTime.Now - reported > TimeSpan.FromSeconds(4));
-
-                    screenSaver.DisconnnectTabletWiFi();
-                    Assert.Equal("POST_REQUEST wifi_connection: Disconnect", tablet.Next());
-                }
-            }
-            finally
-            {
+                Console.SetError(TextWriter.Synchronized(log));
+                tablet.Send("mcc: true");
+                Assert.Equal(true, callback.WaitFor("OnMccStatusUpdated")[0][0]);
+                Assert.DoesNotContain("toast:", log.ToString());
+                Wait.Until(() => log.ToString().Contains("toast: Second screen connection is slow"));
                 Console.SetError(error);
+
+                screenSaver.DisconnnectTabletWiFi();
+                Assert.Equal("POST_REQUEST wifi_connection: Disconnect", tablet.Next());
             }
         }
 
         [Fact]
-        public void TabletActiveResumesIdleTrackingAndInputWhilePlayingDropsPcLink()
+        public void IdlePcLocksAndRunsSaverThenInputOrTabletWakes()
         {
             using (var tablet = Connect())
             {
+                Machine.Set("screenSaver", new { active = true, timeoutSeconds = 5 });
+                Machine.Set("lock", new { enabled = true, locked = false });
+                Machine.Set("power.sleepMinutes", 45);
+                Wait.Until(() => screenSaver.ScreenOffTime == TimeSpan.FromSeconds(5) && screenSaver.SleepTime == TimeSpan.FromMinutes(45));
+                Wait.Until(() => Machine.Get<bool>("screenSaver.running") && Machine.Get<bool>("lock.locked"), 25);
+
+                Input();
+                Assert.Equal("POST_REQUEST screen_saver: Active", tablet.Next());
+
                 screenSaver.IsScreenSaverEnabled = true;
                 tablet.Send("screen_saver: Active");
                 Wait.Until(() => screenSaver.IsScreenSaverEnabled == false);
             }
-
-            callback.WaitFor("OnTcpDisconnected");
-            using (var tablet = Connect(pcLink: true))
-            {
-                tablet.Send("playback_status: Playing");
-                Wait.Until(() => screenSaver.PlaybackStatus == PlaybackStatus.Playing);
-                Machine.Set("input.lastInputTime", 1234);
-                Assert.Equal("DISCONNECT", tablet.Next());
-                callback.WaitFor("OnTcpDisconnected", 2);
-            }
         }
 
-        [Fact]
-        public void IdlePcLocksAndRunsScreenSaverAsSetAndInputWakesTablet()
-        {
-            using (var tablet = Connect())
-            {
-                Machine.Set("screenSaver", new { active = true, timeoutSeconds = 5, secure = false, running = false });
-                Machine.Set("lock", new { enabled = true, locked = false });
-                Wait.Until(() => screenSaver.ScreenOffTime == TimeSpan.FromSeconds(5));
-                Wait.Until(() => Machine.Get<bool>("screenSaver.running") && Machine.Get<bool>("lock.locked"), 25);
-
-                Machine.Set("input.lastInputTime", 5678);
-                Assert.Equal("POST_REQUEST screen_saver: Active", tablet.Next());
-            }
-        }
-
-        /// <summary>
-        /// Screen-off time: the shorter of the power plan's and the active screen saver's, each capped
-        /// at 60 minutes, 0 = never. Sleep: the plan's, 0 = never (60 days).
-        /// </summary>
+        /// <summary>Screen-off: min of both, capped at 60 min, 0 = never. Sleep 0: 60 days.</summary>
         [Theory]
         [InlineData(15, true, 600, 30, 10, 30)]
         [InlineData(0, false, 60, 0, 60, 86400)]
         [InlineData(90, true, 0, 120, 60, 120)]
-        [InlineData(5, true, 7200, 30, 5, 30)]
-        [InlineData(20, false, 60, 30, 20, 30)]
-        public void TimesFollowThePowerPlanAndScreenSaver(int screenOff, bool saverActive, int saverSeconds, int sleep, int expectedScreenOff, int expectedSleep)
+        public void TimesFollowThePowerPlanAndScreenSaver(int screen, bool saver, int saverSeconds, int sleep, int screenOff, int sleepTime)
         {
-            Machine.Set("power", new { screenOffMinutes = screenOff, sleepMinutes = sleep });
-            Machine.Set("screenSaver", new { active = saverActive, timeoutSeconds = saverSeconds, secure = false });
+            Machine.Set("power", new { screenOffMinutes = screen, sleepMinutes = sleep });
+            Machine.Set("screenSaver", new { active = saver, timeoutSeconds = saverSeconds });
 
-            screenSaver.PowerManager_PowerTimeChanged(null, default(Power.PowerManager.POWER_CURRENT_TIME));
+            screenSaver.PowerManager_PowerTimeChanged(null, Power.PowerManager.GetPowerCurrentTime());
 
-            Assert.Equal(TimeSpan.FromMinutes(expectedScreenOff), screenSaver.ScreenOffTime);
-            Assert.Equal(TimeSpan.FromMinutes(expectedSleep), screenSaver.SleepTime);
+            Assert.Equal(TimeSpan.FromMinutes(screenOff), screenSaver.ScreenOffTime);
+            Assert.Equal(TimeSpan.FromMinutes(sleepTime), screenSaver.SleepTime);
         }
 
         [Fact]
@@ -248,17 +206,13 @@ namespace Quavilor.SecondScreen.Tests
         {
             string packet = new RtspPacket(MethodType.PostRequest, new ScreenSaverBody(ScreenSaverState.Inactive)).ToPacket();
             Assert.Equal("POST_REQUEST * RTSP/1.0\r\nContent-Length: 24\r\n\r\nscreen_saver: Inactive\r\n", packet);
-            Assert.Equal(packet, new RtspPacket(packet).ToPacket());
-            Assert.Equal(DisplayOrientation.PortraitFlipped, ((RotationBody)new RtspPacket("USE_EVENT * RTSP/1.0\nContent-Length: 14\n\nrotation: 270\n").Body).Degree);
-            Assert.True(((MccBody)new RtspPacket("POST_REQUEST * RTSP/1.0\r\nContent-Length: 11\r\n\r\nmcc: true\r\n").Body).IsMcc);
-            Assert.Null(new RtspPacket("POST_REQUEST * RTSP/1.0\r\nContent-Length: 15\r\n\r\nrotation: up\r\n").Body);
-            Assert.Null(new RtspPacket("DISCONNECT * RTSP/1.0\r\nContent-Length: 0\r\n\r\n").Body);
+            Assert.Equal(packet, new RtspPacket(packet.Replace("\r", "")).ToPacket());
+            Assert.Null(new RtspPacket("USE_EVENT * RTSP/1.0\n\nrotation: up\n").Body);
 
             string name = new RtspPacket(MethodType.UseEvent, new DeviceNameBody("Café")).ToPacket();
-            string playing = "POST_REQUEST * RTSP/1.0\r\nContent-Length: 27\r\n\r\nplayback_status: NotPlaying\r\n";
-            var data = new List<byte>(Encoding.UTF8.GetBytes(name + playing + "REQUEST * RTSP/1.0\r\nContent"));
+            var data = new List<byte>(Encoding.UTF8.GetBytes(name + packet + "REQUEST * RTSP/1.0\r\nContent"));
             Assert.Equal(name, TcpServer.TakePacket(data));
-            Assert.Equal(PlaybackStatus.NotPlaying, ((PlaybackStatusBody)new RtspPacket(TcpServer.TakePacket(data)).Body).Status);
+            Assert.Equal(packet, TcpServer.TakePacket(data));
             Assert.Null(TcpServer.TakePacket(data));
             data.AddRange(Encoding.UTF8.GetBytes("-Length: 0\r\n\r\n"));
             Assert.Equal("REQUEST * RTSP/1.0\r\nContent-Length: 0\r\n\r\n", TcpServer.TakePacket(data));

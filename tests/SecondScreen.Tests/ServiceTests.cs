@@ -12,12 +12,13 @@ namespace Quavilor.SecondScreen.Tests
     {
         static SecondScreenService Service => SecondScreenService.Current;
 
+        readonly RecordingCallback callback = TestSupport.Reset();
+
         /// <summary>Stands for a connected sink: the id ProjectionDevice keeps for the connection.</summary>
-        static string ConnectSink(RecordingCallback callback)
+        static string ConnectSink()
         {
             string id = @"\\?\DISPLAYMIRRORING#WiFiDirect#" + Guid.NewGuid();
             typeof(ProjectionDevice).GetProperty("ConnectedMiracastDeviceId").SetValue(ProjectionDevice.Current, id);
-            ProjectionDevice.Current.DesktopCallback = callback;
             return id;
         }
 
@@ -68,8 +69,7 @@ namespace Quavilor.SecondScreen.Tests
         [Fact]
         public async Task UibcWatcherReportsTheConnectedDeviceChangeUntilDeregistered()
         {
-            var callback = new RecordingCallback();
-            string id = ConnectSink(callback);
+            string id = ConnectSink();
             await Service.StartSecondScreenServiceAsync();
             ProjectionDevice.Current.RegisterUibcSettingWatcher(1);
 
@@ -85,8 +85,7 @@ namespace Quavilor.SecondScreen.Tests
         [Fact]
         public async Task UpdateUibcSettingsReportsTheCurrentState()
         {
-            var callback = new RecordingCallback();
-            string id = ConnectSink(callback);
+            string id = ConnectSink();
             await Service.StartSecondScreenServiceAsync();
             Service.EnableUibc(id);
 

@@ -1,6 +1,10 @@
 using Quavilor.SecondScreen.AppService;
+using Quavilor.SecondScreen.Message;
+using Quavilor.SecondScreen.Projection;
+using Quavilor.SecondScreen.Settings;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
@@ -57,6 +61,60 @@ namespace Quavilor.SecondScreen.Tests
         public void OnTcpConnected() => Record(new object[0]);
         public void OnTcpDisconnected() => Record(new object[0]);
         public void OnMccStatusUpdated(bool isMcc) => Record(new object[] { isMcc });
+    }
+
+    static class TestSupport
+    {
+        static readonly string ShippedMachine = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "machine.json"));
+        static DateTime sinksChanged;
+
+        static TestSupport()
+        {
+            // A new pairing (a change to the sinks) starts ProjectionDevice's 6 s wait before it
+            // projects; only a stopped attempt ends that wait, so Reset waits it out.
+            Stubs.Machine.Changed += (sender, part) => sinksChanged = part == "miracastSinks" ? DateTime.Now : sinksChanged;
+        }
+
+        /// <summary>
+        /// Called by each test class's constructor. Ends an attempt or link an earlier test left,
+        /// lets its work run out, then puts back the shipped machine file and the settings tests
+        /// change, brings ProjectionDevice back to disconnected with the service stopped, and gives
+        /// ProjectionDevice a new callback, which it returns.
+        /// </summary>
+        static bool dbg; // TMP
+        public static RecordingCallback Reset()
+        {
+            if (!(Console.Error.GetType().Name.Contains("Sync") && dbg)) { dbg = true; var w = new StreamWriter("/tmp/h_err.log", true) { AutoFlush = true }; Console.SetError(TextWriter.Synchronized(w)); } // TMP
+            Console.Error.WriteLine("=== RESET for " + new System.Diagnostics.StackTrace().GetFrame(1).GetMethod().DeclaringType.Name); // TMP
+            var device = ProjectionDevice.Current;
+            // Events and discovery stopped: each test's first request finds every phone anew.
+            NearbyDevicesService.Current.Process(1, "{\"action\":\"Deregister\"}");
+            var disconnected = new ManualResetEventSlim();
+            EventHandler<EventArgs> handler = (sender, e) => disconnected.Set();
+            device.Disconnected += handler;
+            if (device.SecondScreenState == ConnectionState.Connected)
+            {
+                device.Disconnect(true).Wait();
+                Assert.True(disconnected.Wait(10000));
+            }
+
+            device.Disconnected -= handler;
+            device.CancelLocalPcConnection();
+            device.StopMcfDiscovery();
+            ScreenSaver.Current.DisconnectTcp().Wait();
+            Thread.Sleep(300);
+            Wait.Until(() => DateTime.Now > sinksChanged.AddSeconds(6.5));
+            File.WriteAllText(Stubs.Machine.FilePath, ShippedMachine);
+            Stubs.Machine.Check();
+            sinksChanged = DateTime.MinValue;
+            device.SignedInStatus = SecondScreenSettings.SignedInStatus = SecondScreenSettings.IsUsbEnabled = SecondScreenSettings.IsRotationEnabled = false;
+            device.Init();
+            Wait.Until(() => device.SecondScreenState != ConnectionState.Connected && !device.IsMobileHotspotOn);
+            SecondScreenService.Current.StopSecondScreenService();
+            var callback = new RecordingCallback();
+            device.DesktopCallback = callback;
+            return callback;
+        }
     }
 
     static class Wait

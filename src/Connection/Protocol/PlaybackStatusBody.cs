@@ -1,6 +1,5 @@
 namespace Quavilor.SecondScreen.Connection.Protocol
 {
-    /// <summary>Tablet to PC: whether the tablet plays media.</summary>
     public class PlaybackStatusBody : IRtspBody
     {
         public const string Parameter = "playback_status";

@@ -8,19 +8,14 @@ using Quavilor.SecondScreen.Display;
 namespace Quavilor.SecondScreen.Connection.Protocol
 {
     /// <summary>
-    /// An RTSP-style text packet: a method line, headers (Content-Length counts the body's bytes),
-    /// an empty line, then the body, one `name: value` parameter line. Lines end with CRLF; LF
-    /// alone is accepted when parsing. For example:
-    /// POST_REQUEST * RTSP/1.0
-    /// Content-Length: 22
-    ///
-    /// screen_saver: Active
+    /// An RTSP-style text packet (README): "METHOD * RTSP/1.0", headers with Content-Length (the
+    /// body's bytes), an empty line, and the body, one `name: value` line. Lines end with CRLF;
+    /// parsing also takes LF.
     /// </summary>
     public class RtspPacket
     {
         const string Target = " * RTSP/1.0";
 
-        /// <summary>The parameters the tablet sends, by name.</summary>
         static readonly Dictionary<string, Func<string, IRtspBody>> ReceivedBodies = new Dictionary<string, Func<string, IRtspBody>>
         {
             { RotationBody.Parameter, value => new RotationBody((DisplayOrientation)int.Parse(value)) },

@@ -1,6 +1,5 @@
 namespace Quavilor.SecondScreen.Connection.Protocol
 {
-    /// <summary>Both ways: the tablet's screen state.</summary>
     public class ScreenSaverBody : IRtspBody
     {
         public const string Parameter = "screen_saver";

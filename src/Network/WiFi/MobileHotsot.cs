@@ -10,13 +10,7 @@ namespace Quavilor.SecondScreen.Network.WiFi
         {
             Log.Write("(+)");
 
-            // Without an internet connection there is nothing to share, so the hotspot is off.
             var profile = NetworkInformation.GetInternetConnectionProfile();
-            if (profile == null)
-            {
-                return false;
-            }
-
             var state = NetworkOperatorTetheringManager.CreateFromConnectionProfile(profile).TetheringOperationalState;
             Log.Write("state = " + state);
             return state == TetheringOperationalState.On;

@@ -14,7 +14,6 @@ namespace Windows.Win32
     {
         /// <summary>The source's GDI name, e.g. \\.\DISPLAY1.</summary>
         public string viewGdiDeviceName;
-        public string monitorDevicePath;
         public uint outputTechnology;
         /// <summary>The monitor is a second-screen sink (the machine display's "isSecondScreen").</summary>
         public bool isSecondScreen;
@@ -49,7 +48,6 @@ namespace Windows.Win32
             paths = Machine.Get<JArray>("displays", new JArray()).Select(display => new DISPLAYCONFIG_PATH_INFO
             {
                 viewGdiDeviceName = (string)display["deviceName"],
-                monitorDevicePath = (string)display["monitorDevicePath"],
                 outputTechnology = (bool?)display["isMiracast"] == true ? DISPLAYCONFIG_OUTPUT_TECHNOLOGY_MIRACAST : DISPLAYCONFIG_OUTPUT_TECHNOLOGY_INTERNAL,
                 isSecondScreen = (bool?)display["isSecondScreen"] == true
             }).ToArray();

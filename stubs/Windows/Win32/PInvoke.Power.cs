@@ -5,7 +5,6 @@ using Stubs;
 
 namespace Windows.Win32
 {
-    /// <summary>The fields of the power policy that are read; timeouts in seconds, 0 = never.</summary>
     public struct SYSTEM_POWER_POLICY
     {
         public uint IdleTimeout;
@@ -27,17 +26,14 @@ namespace Windows.Win32
         public const int SC_MONITORPOWER = 0xF170;
         public static readonly IntPtr HWND_BROADCAST = new IntPtr(0xFFFF);
 
-        /// <summary>Writes "power.displayRequired"; returns the previous state.</summary>
+        /// <summary>Writes "power.displayRequired" (the screen is kept on).</summary>
         public static uint SetThreadExecutionState(uint esFlags)
         {
-            bool displayRequired = (esFlags & ES_DISPLAY_REQUIRED) != 0;
-            uint previous = ES_CONTINUOUS | (Machine.Get<bool>("power.displayRequired") ? ES_DISPLAY_REQUIRED : 0);
-            Console.Error.WriteLine("[stand-in] SetThreadExecutionState: display required = " + displayRequired);
-            Machine.Set("power.displayRequired", displayRequired);
-            return previous;
+            Console.Error.WriteLine("[stand-in] SetThreadExecutionState 0x" + esFlags.ToString("X"));
+            Machine.Set("power.displayRequired", (esFlags & ES_DISPLAY_REQUIRED) != 0);
+            return ES_CONTINUOUS;
         }
 
-        /// <summary>The active power plan (only SystemPowerPolicyCurrent is asked for).</summary>
         public static uint CallNtPowerInformation(int informationLevel, out SYSTEM_POWER_POLICY outputBuffer)
         {
             outputBuffer = new SYSTEM_POWER_POLICY
@@ -49,7 +45,6 @@ namespace Windows.Win32
             return 0;
         }
 
-        /// <summary>The screen saver's timeout (seconds), active and secure (1 or 0) settings.</summary>
         public static bool SystemParametersInfo(uint uiAction, uint uiParam, out int pvParam, uint fWinIni)
         {
             switch (uiAction)
@@ -83,14 +78,13 @@ namespace Windows.Win32
         /// </summary>
         public static bool PostMessage(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam)
         {
+            Console.Error.WriteLine("[stand-in] PostMessage 0x" + msg.ToString("X") + " 0x" + wParam.ToString("X") + " " + lParam);
             if (msg == WM_SYSCOMMAND && wParam.ToInt32() == SC_SCREENSAVE)
             {
-                Console.Error.WriteLine("[stand-in] screen saver started");
                 Machine.Set("screenSaver.running", true);
             }
             else if (msg == WM_SYSCOMMAND && wParam.ToInt32() == SC_MONITORPOWER)
             {
-                Console.Error.WriteLine("[stand-in] screen " + (lParam.ToInt32() == 2 ? "off" : "on"));
                 Machine.Set("power.screenOn", lParam.ToInt32() != 2);
             }
 

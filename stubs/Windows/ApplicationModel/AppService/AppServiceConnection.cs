@@ -2,7 +2,6 @@
 // each line of standard input is one message from the UI app (a JSON object), each message to
 // it is one JSON line on standard output, and the end of input closes the connection.
 using System;
-using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;

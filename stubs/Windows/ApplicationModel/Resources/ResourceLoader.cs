@@ -20,7 +20,6 @@ namespace Windows.ApplicationModel.Resources
             return new ResourceLoader();
         }
 
-        /// <summary>The string's value, or an empty string when the key is missing.</summary>
         public string GetString(string resource)
         {
             return resources.SelectSingleNode("/root/data[@name='" + resource + "']/value")?.InnerText ?? "";

@@ -1,7 +1,6 @@
 // Stand-in for Windows.Devices.Enumeration.DeviceInformation: a device found on the machine. The
 // Miracast sinks in range are the machine file's "miracastSinks"; a sink's fields are its
 // Properties.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -28,16 +27,13 @@ namespace Windows.Devices.Enumeration
         public IReadOnlyDictionary<string, object> Properties { get; }
         public DeviceInformationPairing Pairing => new DeviceInformationPairing(Id);
 
-        /// <summary>Watchers here enumerate the Miracast sinks, the only kind watched.</summary>
+        /// <summary>Watchers here enumerate the Miracast sinks, whatever the filter.</summary>
         public static DeviceWatcher CreateWatcher(string aqsFilter)
         {
             return new DeviceWatcher();
         }
 
-        /// <summary>
-        /// Two queries are made here: a WinUsb selector finds the tablet on the USB cable ("usb");
-        /// any other finds the remote devices of the machine's wireless (Miracast) displays.
-        /// </summary>
+        /// <summary>A WinUsb selector finds the tablet on the USB cable ("usb"); any other, the remote devices of the Miracast displays.</summary>
         public static Task<IReadOnlyList<DeviceInformation>> FindAllAsync(string aqsFilter)
         {
             var found = new List<DeviceInformation>();
@@ -68,8 +64,8 @@ namespace Windows.Devices.Enumeration
     }
 
     /// <summary>
-    /// A sink's "pairing" is the answer its next pairing gets: "Paired" (a new pairing, after which
-    /// it is "AlreadyPaired"), "AlreadyPaired" or "Failed". Unpairing turns "AlreadyPaired" back to "Paired".
+    /// A sink's "pairing" answers its next pairing: "Paired" (new, then "AlreadyPaired"),
+    /// "AlreadyPaired" or "Failed". Unpairing turns "AlreadyPaired" back to "Paired".
     /// </summary>
     public sealed class DeviceInformationPairing
     {
@@ -91,7 +87,6 @@ namespace Windows.Devices.Enumeration
                     Machine.Set($"miracastSinks[{index}].pairing", "AlreadyPaired");
                 }
 
-                Console.Error.WriteLine("[stand-in] pairing: " + status);
                 return new DevicePairingResult { Status = status };
             });
         }
@@ -107,7 +102,6 @@ namespace Windows.Devices.Enumeration
                 }
 
                 Machine.Set($"miracastSinks[{index}].pairing", "Paired");
-                Console.Error.WriteLine("[stand-in] unpaired");
                 return new DeviceUnpairingResult { Status = DeviceUnpairingResultStatus.Unpaired };
             });
         }

@@ -1,8 +1,7 @@
 // Stand-in for Windows.Devices.WiFiDirect.WiFiDirectDevice: a Wi-Fi Direct link to a sink of the
-// machine file's "miracastSinks"; it connects to a paired sink and brings "wifiDirect.inUse" up.
+// machine file's "miracastSinks", connected when the sink is paired.
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
-using Stubs;
 using Windows.Devices.Enumeration;
 
 namespace Windows.Devices.WiFiDirect
@@ -14,21 +13,9 @@ namespace Windows.Devices.WiFiDirect
         /// <summary>Null when the sink is not in range.</summary>
         public static Task<WiFiDirectDevice> FromIdAsync(string deviceId)
         {
-            return Task.Run(() =>
-            {
-                if (DeviceInformation.FindSink(deviceId, out JObject sink) < 0)
-                {
-                    return null;
-                }
-
-                bool isPaired = (string)sink["pairing"] == "AlreadyPaired";
-                if (isPaired)
-                {
-                    Machine.Set("wifiDirect.inUse", true);
-                }
-
-                return new WiFiDirectDevice { ConnectionStatus = isPaired ? WiFiDirectConnectionStatus.Connected : WiFiDirectConnectionStatus.Disconnected };
-            });
+            bool isFound = DeviceInformation.FindSink(deviceId, out JObject sink) >= 0;
+            bool isPaired = isFound && (string)sink["pairing"] == "AlreadyPaired";
+            return Task.FromResult(isFound ? new WiFiDirectDevice { ConnectionStatus = isPaired ? WiFiDirectConnectionStatus.Connected : WiFiDirectConnectionStatus.Disconnected } : null);
         }
     }
 

@@ -18,9 +18,7 @@ namespace Windows.Networking.NetworkOperators
 
     public enum TetheringOperationalState
     {
-        Unknown,
         On,
-        Off,
-        InTransition
+        Off
     }
 }

@@ -22,19 +22,15 @@ namespace Windows.Networking.Sockets
 
         public IOutputStream OutputStream { get; }
 
-        /// <summary>Closes both directions at once, which also ends a pending read.</summary>
         public void Dispose()
         {
             try
             {
                 socket.Shutdown(SocketShutdown.Both);
             }
-            catch (SocketException)
+            catch (global::System.Exception)
             {
-                // Already closed by the other end.
-            }
-            catch (global::System.ObjectDisposedException)
-            {
+                // Already closed.
             }
 
             socket.Close();

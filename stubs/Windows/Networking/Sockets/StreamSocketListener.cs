@@ -10,52 +10,48 @@ namespace Windows.Networking.Sockets
 {
     public sealed class StreamSocketListener : global::System.IDisposable
     {
-        Socket listener;
+        TcpListener listener;
 
-        const int SOL_SOCKET = 1;
-        const int SO_REUSEADDR = 2;
+        public event TypedEventHandler<StreamSocketListener, StreamSocketListenerConnectionReceivedEventArgs> ConnectionReceived;
 
         [DllImport("libc")]
         static extern int setsockopt(int socket, int level, int optionName, ref int optionValue, int optionLength);
 
-        public event TypedEventHandler<StreamSocketListener, StreamSocketListenerConnectionReceivedEventArgs> ConnectionReceived;
-
         /// <summary>
         /// Binds the port and accepts connections until disposed. As on Windows, the port can be
-        /// bound again while closed connections linger (SO_REUSEADDR), but not by a second
-        /// listener (Mono's ReuseAddress would also set SO_REUSEPORT, so libc's is used).
+        /// bound again while closed connections linger, but not by a second listener: so libc's
+        /// SO_REUSEADDR, since Mono's ReuseAddress also sets SO_REUSEPORT.
         /// </summary>
         public Task BindServiceNameAsync(string localServiceName)
         {
-            listener = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            listener = new TcpListener(IPAddress.Loopback, int.Parse(localServiceName));
             int on = 1;
-            setsockopt((int)listener.Handle, SOL_SOCKET, SO_REUSEADDR, ref on, sizeof(int));
-            listener.Bind(new IPEndPoint(IPAddress.Loopback, int.Parse(localServiceName)));
-            listener.Listen(4);
+            setsockopt((int)listener.Server.Handle, 1, 2, ref on, sizeof(int)); // SOL_SOCKET, SO_REUSEADDR
+            listener.Start();
             global::System.Console.Error.WriteLine("[stand-in] listening on 127.0.0.1:" + localServiceName);
-            AcceptAsync(listener);
+            Task.Run(Accept);
             return Task.CompletedTask;
         }
 
-        async void AcceptAsync(Socket socket)
+        async Task Accept()
         {
             try
             {
                 while (true)
                 {
-                    Socket accepted = await Task.Factory.FromAsync(socket.BeginAccept, socket.EndAccept, null);
-                    ConnectionReceived?.Invoke(this, new StreamSocketListenerConnectionReceivedEventArgs(new StreamSocket(accepted)));
+                    Socket socket = await listener.AcceptSocketAsync();
+                    ConnectionReceived?.Invoke(this, new StreamSocketListenerConnectionReceivedEventArgs(new StreamSocket(socket)));
                 }
             }
             catch (global::System.Exception)
             {
-                // The listener was disposed.
+                // Disposed.
             }
         }
 
         public void Dispose()
         {
-            listener?.Close();
+            listener?.Stop();
         }
     }
 }
