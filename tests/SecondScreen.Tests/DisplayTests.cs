@@ -29,7 +29,6 @@ namespace Quavilor.SecondScreen.Tests
         public void Dispose()
         {
             Console.SetError(stderr);
-            Console.Error.WriteLine("##### DISPLAY TEST LOG\n" + log.ToString()); // TMP
         }
 
         bool TipsShown => log.ToString().Contains("toast: Second Screen");

@@ -81,12 +81,10 @@ namespace Quavilor.SecondScreen.Tests
         /// change, brings ProjectionDevice back to disconnected with the service stopped, and gives
         /// ProjectionDevice a new callback, which it returns.
         /// </summary>
-        static bool dbg; // TMP
         public static RecordingCallback Reset()
         {
-            if (!(Console.Error.GetType().Name.Contains("Sync") && dbg)) { dbg = true; var w = new StreamWriter("/tmp/h_err.log", true) { AutoFlush = true }; Console.SetError(TextWriter.Synchronized(w)); } // TMP
-            Console.Error.WriteLine("=== RESET for " + new System.Diagnostics.StackTrace().GetFrame(1).GetMethod().DeclaringType.Name); // TMP
             var device = ProjectionDevice.Current;
+            DateTime settled = sinksChanged.AddSeconds(6.5);
             // Events and discovery stopped: each test's first request finds every phone anew.
             NearbyDevicesService.Current.Process(1, "{\"action\":\"Deregister\"}");
             var disconnected = new ManualResetEventSlim();
@@ -103,7 +101,7 @@ namespace Quavilor.SecondScreen.Tests
             device.StopMcfDiscovery();
             ScreenSaver.Current.DisconnectTcp().Wait();
             Thread.Sleep(300);
-            Wait.Until(() => DateTime.Now > sinksChanged.AddSeconds(6.5));
+            Wait.Until(() => DateTime.Now > settled);
             File.WriteAllText(Stubs.Machine.FilePath, ShippedMachine);
             Stubs.Machine.Check();
             sinksChanged = DateTime.MinValue;
