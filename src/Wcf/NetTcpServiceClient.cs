@@ -14,6 +14,9 @@ namespace Quavilor.SecondScreen.Wcf
         {
             Log.Write("(+)");
             var channelFactory = new ChannelFactory<T>(new NetTcpBinding(), new EndpointAddress(address));
+            // The replaced factory is dropped: under Mono an idle channel left open stalls the
+            // service host's accept loop, and every later call waits forever.
+            factory?.Abort();
             factory = channelFactory;
             return channelFactory.CreateChannel();
         }

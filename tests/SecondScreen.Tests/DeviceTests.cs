@@ -2,7 +2,6 @@ using System.Linq;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using Quavilor.SecondScreen.Device;
-using Quavilor.SecondScreen.Message;
 using Quavilor.SecondScreen.Projection;
 using Quavilor.SecondScreen.Settings;
 using Stubs;
@@ -44,26 +43,19 @@ namespace Quavilor.SecondScreen.Tests
         public void WatcherReportsSinksAndTheirChanges()
         {
             Pd.StartMiracastDeviceWatcher();
-            try
-            {
-                callback.WaitFor("OnDeviceEnumerationCompleted");
-                Assert.Equal(new[] { Tab + "1", Tab + "2" }, callback.Calls("OnDeviceAdded").Select(x => x[0]));
+            callback.WaitFor("OnDeviceEnumerationCompleted");
+            Assert.Equal(new[] { Tab + "1", Tab + "2" }, callback.Calls("OnDeviceAdded").Select(x => x[0]));
 
-                var sinks = (JArray)Machine.Get("miracastSinks");
-                sinks[1]["name"] = "Renamed";
-                var added = (JObject)sinks[0].DeepClone();
-                added["id"] = Tab + "3";
-                sinks.RemoveAt(0);
-                sinks.Add(added);
-                Machine.Set("miracastSinks", sinks);
-                Assert.Equal(Tab + "1", callback.WaitFor("OnDeviceRemoved")[0][0]);
-                Assert.Equal("Renamed", callback.WaitFor("OnDeviceUpdated")[0][1]);
-                Assert.Equal(Tab + "3", callback.WaitFor("OnDeviceAdded", 3)[2][0]);
-            }
-            finally
-            {
-                Pd.StopMiracastDeviceWatcher();
-            }
+            var sinks = (JArray)Machine.Get("miracastSinks");
+            sinks[1]["name"] = "Renamed";
+            var added = (JObject)sinks[0].DeepClone();
+            added["id"] = Tab + "3";
+            sinks.RemoveAt(0);
+            sinks.Add(added);
+            Machine.Set("miracastSinks", sinks);
+            Assert.Equal(Tab + "1", callback.WaitFor("OnDeviceRemoved")[0][0]);
+            Assert.Equal("Renamed", callback.WaitFor("OnDeviceUpdated")[0][1]);
+            Assert.Equal(Tab + "3", callback.WaitFor("OnDeviceAdded", 3)[2][0]);
         }
 
         [Fact]

@@ -21,10 +21,7 @@ namespace Quavilor.SecondScreen.Tests
         readonly TextWriter stderr = Console.Error;
         readonly StringWriter log = new StringWriter();
 
-        public DisplayTests()
-        {
-            Console.SetError(TextWriter.Synchronized(log));
-        }
+        public DisplayTests() => Console.SetError(TextWriter.Synchronized(log));
 
         public void Dispose()
         {
@@ -35,7 +32,7 @@ namespace Quavilor.SecondScreen.Tests
 
         void SetDisplays(bool tablet)
         {
-            var displays = new JArray(Machine.Get<JArray>("displays").First(x => !(bool)x["isMiracast"]));
+            var displays = new JArray(Machine.Get("displays[0]"));
             if (tablet)
             {
                 displays.Add(JObject.FromObject(new { deviceName = @"\\.\DISPLAY2", width = 1600, height = 2560, orientation = 90, isMiracast = true, isSecondScreen = true, remoteDeviceId = TabletId, remoteDeviceName = "Quavilor Tab S1" }));

@@ -20,15 +20,9 @@ namespace Quavilor.SecondScreen.Tests
         readonly RecordingCallback callback = TestSupport.Reset();
         readonly List<IMessage> sent = new List<IMessage>();
 
-        public McfTests()
-        {
-            McfManager.Current.MessageSent += Current_MessageSent;
-        }
+        public McfTests() => McfManager.Current.MessageSent += Current_MessageSent;
 
-        public void Dispose()
-        {
-            McfManager.Current.MessageSent -= Current_MessageSent;
-        }
+        public void Dispose() => McfManager.Current.MessageSent -= Current_MessageSent;
 
         void Current_MessageSent(object sender, MessageSentEventArgs e)
         {
@@ -51,17 +45,11 @@ namespace Quavilor.SecondScreen.Tests
             Machine.Set("mcfPhones", new[] { new { mcfId = PhoneId, p2pId = PhoneP2PId, name = "Test phone", packageVersion = version, reason } });
         }
 
-        /// <summary>Starts a connection as the UI does.</summary>
-        void Start(string id, string name, int connectionType)
-        {
-            ProjectionDevice.Current.StartSecondScreen(id, name, connectionType, false);
-        }
-
         /// <summary>Connects with the Mcf type; returns once the phone's start reply was handled.</summary>
         void ConnectMcf(string reason, long version = 1)
         {
             SetPhone(reason, version);
-            Start(PhoneId, "Test phone", 1);
+            ProjectionDevice.Current.StartSecondScreen(PhoneId, "Test phone", 1, false);
             Wait.Until(() => ProjectionDevice.Current.SelectedP2PDeviceId == PhoneP2PId || callback.Calls("OnProjectionFailed").Any());
             Thread.Sleep(300);
         }
@@ -89,7 +77,7 @@ namespace Quavilor.SecondScreen.Tests
             Machine.Set("miracastSinks", new[] { new { id = @"\\?\DISPLAYMIRRORING#WiFiDirect#" + sinkMac, name = "Sink", pairing = "Paired", usbSupported = false, secondScreen = true, width = 2560, height = 1600 } });
             Machine.Set("mcfPhones", new[] { new { mcfId = "7738e8e0", p2pId = sinkMac, name = "Phone", packageVersion = 2, reason = "Success" } });
 
-            Start("7738e8e0", "Phone", 1);
+            ProjectionDevice.Current.StartSecondScreen("7738e8e0", "Phone", 1, false);
 
             var connected = callback.WaitFor("OnConnected", 1, 20);
             Assert.Equal(new object[] { "7738e8e0", 1 }, new[] { connected[0][0], connected[0][2] });
@@ -104,7 +92,7 @@ namespace Quavilor.SecondScreen.Tests
         {
             SetPhone("Success", 1);
             ProjectionDevice.Current.SignedInStatus = true;
-            Start(PhoneId, "Test phone", 3);
+            ProjectionDevice.Current.StartSecondScreen(PhoneId, "Test phone", 3, false);
             Wait.Until(() => ProjectionDevice.Current.SelectedP2PDeviceId == PhoneP2PId);
             lock (sent)
             {

@@ -15,9 +15,8 @@ namespace Quavilor.SecondScreen.Tests
     // Shipped phones: A answers Success, B SecondScreenInUse. Notifications come from the log.
     public class NearbyDevicesTests : IDisposable
     {
-        static readonly JObject Shipped = JObject.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "machine.json")));
-        static readonly string PhoneA = (string)Shipped["mcfPhones"][0]["mcfId"];
-        static readonly string PhoneB = (string)Shipped["mcfPhones"][1]["mcfId"];
+        static readonly JToken Phones = TestSupport.Shipped["mcfPhones"];
+        static readonly string PhoneA = (string)Phones[0]["mcfId"], PhoneB = (string)Phones[1]["mcfId"];
 
         readonly RecordingCallback callback = TestSupport.Reset();
         readonly StringWriter log = new StringWriter();
@@ -105,7 +104,7 @@ namespace Quavilor.SecondScreen.Tests
             Service.SearchedDevices.Clear();
             Assert.Equal("Fail FailNotFoundId", Status(Send(5)));
 
-            Machine.Set("mcfPhones", Shipped["mcfPhones"]);
+            Machine.Set("mcfPhones", Phones);
             Wait.Until(() => Launched("ipc_type=5", PhoneA, PhoneB));
             var devices = Send(5)["devices"].Select(x => (string)x["deviceId"]);
             Assert.Equal(new[] { PhoneA, PhoneB }, devices.OrderBy(x => x));

@@ -1,3 +1,4 @@
+using Newtonsoft.Json.Linq;
 using Quavilor.SecondScreen.AppService;
 using Quavilor.SecondScreen.Message;
 using Quavilor.SecondScreen.Projection;
@@ -65,27 +66,21 @@ namespace Quavilor.SecondScreen.Tests
 
     static class TestSupport
     {
-        static readonly string ShippedMachine = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "machine.json"));
+        public static readonly JObject Shipped = JObject.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "machine.json")));
         static DateTime sinksChanged;
 
-        static TestSupport()
-        {
-            // A new pairing (a change to the sinks) starts ProjectionDevice's 6 s wait before it
-            // projects; only a stopped attempt ends that wait, so Reset waits it out.
-            Stubs.Machine.Changed += (sender, part) => sinksChanged = part == "miracastSinks" ? DateTime.Now : sinksChanged;
-        }
+        // After a new pairing (sinks change) ProjectionDevice waits 6 s, then projects if any
+        // attempt runs: Reset waits it out.
+        static TestSupport() => Stubs.Machine.Changed += (sender, part) => sinksChanged = part == "miracastSinks" ? DateTime.Now : sinksChanged;
 
         /// <summary>
-        /// Called by each test class's constructor. Ends an attempt or link an earlier test left,
-        /// lets its work run out, then puts back the shipped machine file and the settings tests
-        /// change, brings ProjectionDevice back to disconnected with the service stopped, and gives
-        /// ProjectionDevice a new callback, which it returns.
+        /// Called by each test class's constructor: ends what an earlier test left, lets it run out,
+        /// restores the shipped machine file and settings; returns a new callback on ProjectionDevice.
         /// </summary>
         public static RecordingCallback Reset()
         {
             var device = ProjectionDevice.Current;
             DateTime settled = sinksChanged.AddSeconds(6.5);
-            // Events and discovery stopped: each test's first request finds every phone anew.
             NearbyDevicesService.Current.Process(1, "{\"action\":\"Deregister\"}");
             var disconnected = new ManualResetEventSlim();
             EventHandler<EventArgs> handler = (sender, e) => disconnected.Set();
@@ -98,15 +93,18 @@ namespace Quavilor.SecondScreen.Tests
 
             device.Disconnected -= handler;
             device.CancelLocalPcConnection();
+            device.StopMiracastDeviceWatcher();
             device.StopMcfDiscovery();
             ScreenSaver.Current.DisconnectTcp().Wait();
             Thread.Sleep(300);
             Wait.Until(() => DateTime.Now > settled);
-            File.WriteAllText(Stubs.Machine.FilePath, ShippedMachine);
+            File.WriteAllText(Stubs.Machine.FilePath, Shipped.ToString());
             Stubs.Machine.Check();
             sinksChanged = DateTime.MinValue;
-            device.SignedInStatus = SecondScreenSettings.SignedInStatus = SecondScreenSettings.IsUsbEnabled = SecondScreenSettings.IsRotationEnabled = false;
+            device.SignedInStatus = SecondScreenSettings.IsUsbEnabled = SecondScreenSettings.IsRotationEnabled = false;
             device.Init();
+            // Init's display and hotspot checks end first.
+            Thread.Sleep(200);
             Wait.Until(() => device.SecondScreenState != ConnectionState.Connected && !device.IsMobileHotspotOn);
             SecondScreenService.Current.StopSecondScreenService();
             var callback = new RecordingCallback();
