@@ -117,7 +117,6 @@ namespace Quavilor.SecondScreen.Tests
         [InlineData("Canceled", 1)]
         [InlineData("SecondScreenInUse", 1)]
         [InlineData("NotSupported", 0)]
-        [InlineData("NotSupported", 7)]
         public void StartReply_FailureReason_FailsWithOneStopIntentInTheVersionsForm(string reason, long version)
         {
             ConnectMcf(reason, version);

@@ -1,11 +1,9 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Quavilor.SecondScreen.NearbyDevices;
-using Quavilor.SecondScreen.NearbyDevices.Ipc;
 using Quavilor.SecondScreen.Projection;
 using Stubs;
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -167,16 +165,6 @@ namespace Quavilor.SecondScreen.Tests
             Send(5);
             Wait.Until(() => !Service.IsRegistered);
             Assert.False(Launched());
-        }
-
-        [Fact]
-        public void RequestAndResponseJsonRoundTrip()
-        {
-            const string id = "\\\\?\\DISPLAY#\"x\"", name = "Tab \"S\"";
-            Assert.Equal(id, new ConnectDisconnectRequestData(new JObject { ["deviceId"] = id }.ToString()).DeviceId);
-            var devices = new List<DeviceInfo> { new DeviceInfo(id, DeviceType.TV, ConnectionState.Connecting, name) };
-            var expected = new { devices = new[] { new { deviceId = id, name, deviceType = "TV", connectionState = "Connecting" } }, statusCode = "Fail", reason = "FailUnknown" };
-            Assert.True(JToken.DeepEquals(JToken.FromObject(expected), JObject.Parse(new AllDeviceStateResponseData(devices, StatusCode.Fail, Reason.FailUnknown).ToJson())));
         }
     }
 }

@@ -3,7 +3,6 @@ namespace Windows.Storage
 {
     public enum FileAccessMode
     {
-        Read = 0,
         ReadWrite = 1
     }
 }

@@ -42,7 +42,7 @@ namespace Windows.Storage
 
         public Task<IRandomAccessStream> OpenAsync(FileAccessMode accessMode)
         {
-            FileStream fileStream = accessMode == FileAccessMode.Read ? File.OpenRead(path) : File.Open(path, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+            FileStream fileStream = File.Open(path, FileMode.OpenOrCreate, FileAccess.ReadWrite);
             IRandomAccessStream stream = new FileRandomAccessStream(fileStream);
             return Task.FromResult(stream);
         }

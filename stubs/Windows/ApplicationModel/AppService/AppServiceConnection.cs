@@ -11,13 +11,11 @@ using Windows.Foundation.Collections;
 
 namespace Windows.ApplicationModel.AppService
 {
-    public enum AppServiceConnectionStatus { Success, AppNotInstalled, AppUnavailable, AppServiceUnavailable, Unknown }
+    public enum AppServiceConnectionStatus { Success }
 
-    public enum AppServiceResponseStatus { Success, Failure, ResourceLimitsExceeded, Unknown }
+    public enum AppServiceResponseStatus { Success }
 
-    public enum AppServiceClosedStatus { Completed, Canceled, ResourceLimitsExceeded, Unknown }
-
-    public sealed class AppServiceConnection : IDisposable
+    public sealed class AppServiceConnection
     {
         static readonly object outputLock = new object();
 
@@ -36,11 +34,7 @@ namespace Windows.ApplicationModel.AppService
         public Task<AppServiceResponse> SendMessageAsync(ValueSet message)
         {
             Write(message);
-            return Task.FromResult(new AppServiceResponse(AppServiceResponseStatus.Success));
-        }
-
-        public void Dispose()
-        {
+            return Task.FromResult(new AppServiceResponse());
         }
 
         internal static void Write(ValueSet message)
@@ -114,16 +108,9 @@ namespace Windows.ApplicationModel.AppService
 
     public sealed class AppServiceResponse
     {
-        public AppServiceResponseStatus Status { get; }
-
-        internal AppServiceResponse(AppServiceResponseStatus status)
-        {
-            Status = status;
-        }
     }
 
     public sealed class AppServiceClosedEventArgs
     {
-        public AppServiceClosedStatus Status { get; } = AppServiceClosedStatus.Completed;
     }
 }

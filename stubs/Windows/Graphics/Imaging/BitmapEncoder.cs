@@ -34,7 +34,7 @@ namespace Windows.Graphics.Imaging
             {
                 using (var graphics = global::System.Drawing.Graphics.FromImage(bitmap))
                 {
-                    graphics.InterpolationMode = BitmapTransform.InterpolationMode == BitmapInterpolationMode.Linear ? InterpolationMode.Bilinear : InterpolationMode.NearestNeighbor;
+                    graphics.InterpolationMode = InterpolationMode.Bilinear;
                     graphics.DrawImage(source, 0, 0, width, height);
                 }
                 stream.Stream.SetLength(0);

@@ -3,7 +3,6 @@ namespace Windows.Graphics.Imaging
 {
     public enum BitmapInterpolationMode
     {
-        NearestNeighbor = 0,
         Linear = 1
     }
 }
