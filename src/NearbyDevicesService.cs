@@ -195,11 +195,14 @@ namespace Quavilor.SecondScreen
         private DeviceInfo UpdateConnectionState(string deviceId, ConnectionState state)
         {
             Log.Write("state = " + state.ToString());
-            var selectedDevice = SearchedDevices.FirstOrDefault(x => x.DeviceId == deviceId);
-            if (selectedDevice != null)
+            lock (searchedDevicesLock)
             {
-                selectedDevice.SetConnectionState(state);
-                return selectedDevice;
+                var selectedDevice = SearchedDevices.FirstOrDefault(x => x.DeviceId == deviceId);
+                if (selectedDevice != null)
+                {
+                    selectedDevice.SetConnectionState(state);
+                    return selectedDevice;
+                }
             }
 
             return new DeviceInfo(deviceId, DeviceType.TV, state);
@@ -322,9 +325,12 @@ namespace Quavilor.SecondScreen
             // Only devices already found by discovery are known; a device that has not been
             // discovered yet returns FailNotFoundId, even though discovery has just been
             // restarted.
-            if (!SearchedDevices.Any(x => x.DeviceId == request.DeviceId))
+            lock (searchedDevicesLock)
             {
-                return new DeviceStateResponseData(null, StatusCode.Fail, Reason.FailNotFoundId);
+                if (!SearchedDevices.Any(x => x.DeviceId == request.DeviceId))
+                {
+                    return new DeviceStateResponseData(null, StatusCode.Fail, Reason.FailNotFoundId);
+                }
             }
 
             // Resets the device to Disconnected first, then raises it to Connecting or Connected
@@ -357,12 +363,15 @@ namespace Quavilor.SecondScreen
 
             // An empty list is reported as a failure, but the empty list is still sent in the
             // response.
-            if (!SearchedDevices.Any())
+            lock (searchedDevicesLock)
             {
-                return new AllDeviceStateResponseData(SearchedDevices, StatusCode.Fail, Reason.FailNotFoundId);
-            }
+                if (!SearchedDevices.Any())
+                {
+                    return new AllDeviceStateResponseData(SearchedDevices, StatusCode.Fail, Reason.FailNotFoundId);
+                }
 
-            return new AllDeviceStateResponseData(SearchedDevices, StatusCode.Success);
+                return new AllDeviceStateResponseData(SearchedDevices, StatusCode.Success);
+            }
         }
 
         private IpcResponseData Connect()
@@ -539,9 +548,8 @@ namespace Quavilor.SecondScreen
                 var ipcType = (int)ipc.Type;
                 var ipcData = ipc.Data;
 
-                // The IPC data is inserted into the query string as it stands, without escaping,
-                // so the receiver gets whatever the JSON text becomes after Uri parsing.
-                var uriString = string.Format("quavilor-nearbydevices://md/notify?app_id={0}&ipc_type={1}&ipc_data={2}", appId, ipcType, ipcData);
+                // The IPC data is escaped, so an '&', '#' or '%' in the JSON text stays in ipc_data.
+                var uriString = string.Format("quavilor-nearbydevices://md/notify?app_id={0}&ipc_type={1}&ipc_data={2}", appId, ipcType, Uri.EscapeDataString(ipcData));
 
                 Log.Write("uriString = " + Log.MaskString(uriString));
 

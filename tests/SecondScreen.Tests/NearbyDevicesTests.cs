@@ -102,10 +102,23 @@ namespace Quavilor.SecondScreen.Tests
             Service.SearchedDevices.Clear();
             Assert.Equal("Fail FailNotFoundId", Status(Send(5)));
 
-            Machine.Set("mcfPhones", Phones);
+            var phones = Phones.DeepClone();
+            phones[0]["name"] = "Tab & Co #1 50%";
+            Machine.Set("mcfPhones", phones);
             Wait.Until(() => Launched("ipc_type=5", PhoneA, PhoneB));
             var devices = Send(5)["devices"].Select(x => (string)x["deviceId"]);
             Assert.Equal(new[] { PhoneA, PhoneB }, devices.OrderBy(x => x));
+
+            // The notified list reads back whole from the URI's ipc_data, '&', '#' and '%' included.
+            string line;
+            lock (logWriter)
+            {
+                line = log.ToString().Split('\n').Last(x => x.Contains("ipc_type=5") && x.Contains(PhoneB));
+            }
+
+            string query = new Uri(line.Substring(line.IndexOf("quavilor-nearbydevices:")).Trim()).Query;
+            string data = query.Split('&').Single(x => x.StartsWith("ipc_data=")).Substring("ipc_data=".Length);
+            Assert.Contains("Tab & Co #1 50%", JObject.Parse(Uri.UnescapeDataString(data))["devices"].Select(x => (string)x["name"]));
         }
 
         [Fact]
