@@ -138,7 +138,7 @@ namespace Quavilor.SecondScreen
             try
             {
                 // If this call opened the connection, it closes it again and stops the service, so
-                // the connection state is as it was before.
+                // the connection state is as it was before, even when the collection throws.
                 bool isSelfStarted = false;
 
                 if (secondScreenService == null)
@@ -147,11 +147,16 @@ namespace Quavilor.SecondScreen
                     await this.StartSecondScreenServiceAsync();
                 }
 
-                secondScreenService?.CollectLogs();
-
-                if (isSelfStarted)
+                try
                 {
-                    this.StopSecondScreenService();
+                    secondScreenService?.CollectLogs();
+                }
+                finally
+                {
+                    if (isSelfStarted)
+                    {
+                        this.StopSecondScreenService();
+                    }
                 }
             }
             catch (Exception e)
