@@ -1,4 +1,5 @@
 using System;
+using System.Security;
 using System.Threading;
 using System.Threading.Tasks;
 using Windows.Data.Xml.Dom;
@@ -601,16 +602,16 @@ namespace Quavilor.SecondScreen
                     <visual>
                         <binding template='ToastGeneric'>
                             <text>" + 
-                                resourceLoader.GetString("DREAM_SECOND_SCREEN_CONNECTION_IS_SLOW_HEADER") + @"</text>
+                                SecurityElement.Escape(resourceLoader.GetString("DREAM_SECOND_SCREEN_CONNECTION_IS_SLOW_HEADER")) + @"</text>
                             <text>" +
-                                resourceLoader.GetString("DREAM_DISCONNECTING_YOUR_TABLETS_CURRENTLY_CONNECTED_WI_FI_WILL_MAKE_THE_SECOND_SCREEN_CONNECTION_FASTER") + @"</text>
+                                SecurityElement.Escape(resourceLoader.GetString("DREAM_DISCONNECTING_YOUR_TABLETS_CURRENTLY_CONNECTED_WI_FI_WILL_MAKE_THE_SECOND_SCREEN_CONNECTION_FASTER")) + @"</text>
                         </binding>
                     </visual>
                     <actions>
 
                         <action
                             content='" + 
-                            resourceLoader.GetString("DREAM_DISCONNECT_TABLET_FROM_WI_FI_BUTTON50") +
+                            SecurityElement.Escape(resourceLoader.GetString("DREAM_DISCONNECT_TABLET_FROM_WI_FI_BUTTON50")) +
                             @"'
                             activationType='background'
                             arguments='disconnectTabletWiFi'/>
