@@ -127,7 +127,7 @@ namespace Quavilor.SecondScreen
 
                     await CopyResizedImageFile(sourceFile, destFile);
                     // A name is recorded even if resizing failed inside CopyResizedImageFile,
-                    // which swallows its own errors, so a half-written file survives cleanup.
+                    // which swallows its own errors after deleting the half-written file.
                     copiedFileNameList.Add(destFileName);
                 }
 
@@ -180,6 +180,7 @@ namespace Quavilor.SecondScreen
             catch (Exception ex)
             {
                 Log.Write("Exception : " + ex.Message);
+                await destFile.DeleteAsync();
             }
         }
     }
