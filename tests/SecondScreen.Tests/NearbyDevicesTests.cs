@@ -45,7 +45,7 @@ namespace Quavilor.SecondScreen.Tests
             return JObject.Parse((string)call[1]);
         }
 
-        bool Launched(params string[] parts)
+        string[] LaunchedLines(params string[] parts)
         {
             string text;
             lock (logWriter)
@@ -53,8 +53,10 @@ namespace Quavilor.SecondScreen.Tests
                 text = log.ToString();
             }
 
-            return text.Split('\n').Any(x => x.Contains("launched URI: quavilor-nearbydevices://md/notify?") && parts.All(x.Contains));
+            return text.Split('\n').Where(x => x.Contains("launched URI: quavilor-nearbydevices://md/notify?") && parts.All(x.Contains)).ToArray();
         }
+
+        bool Launched(params string[] parts) => LaunchedLines(parts).Any();
 
         bool Notified(string deviceId, params string[] parts) => Launched(parts.Concat(new[] { "ipc_type=4", "Id\":\"" + deviceId }).ToArray());
 
@@ -110,12 +112,7 @@ namespace Quavilor.SecondScreen.Tests
             Assert.Equal(new[] { PhoneA, PhoneB }, devices.OrderBy(x => x));
 
             // The notified list reads back whole from the URI's ipc_data, '&', '#' and '%' included.
-            string line;
-            lock (logWriter)
-            {
-                line = log.ToString().Split('\n').Last(x => x.Contains("ipc_type=5") && x.Contains(PhoneB));
-            }
-
+            string line = LaunchedLines("ipc_type=5", PhoneB).Last();
             string query = new Uri(line.Substring(line.IndexOf("quavilor-nearbydevices:")).Trim()).Query;
             string data = query.Split('&').Single(x => x.StartsWith("ipc_data=")).Substring("ipc_data=".Length);
             Assert.Contains("Tab & Co #1 50%", JObject.Parse(Uri.UnescapeDataString(data))["devices"].Select(x => (string)x["name"]));
