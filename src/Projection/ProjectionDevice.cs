@@ -431,7 +431,7 @@ namespace Quavilor.SecondScreen.Projection
             // state actually changes.
             Task.Run(() =>
             {
-                bool state = MobileHotsot.IsMobileHotspotOn();
+                bool state = MobileHotspot.IsMobileHotspotOn();
                 if (IsMobileHotspotOn != state)
                 {
                     IsMobileHotspotOn = state;

@@ -4,7 +4,7 @@ using Windows.Networking.NetworkOperators;
 
 namespace Quavilor.SecondScreen.Network.WiFi
 {
-    public static class MobileHotsot
+    public static class MobileHotspot
     {
         public static bool IsMobileHotspotOn()
         {
